@@ -25,14 +25,11 @@ namespace FVFilesMacro.Tests
         // Reads a settings file the way the macro's first use does, in place of the settings read so far.
         public static void ReadSettings(string file)
         {
-            _ = Utilities.configFile;
             FTPHost.ftpHosts.Clear();
             FTPProfile.FTPprofiles.Clear();
             Utilities.configFile = file;
             typeof(Utilities).GetMethod("ReadConfigFile", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
-
-        public static string ShippedSettings => Path.Combine(AppContext.BaseDirectory, "IVFTPMacro.cfg");
 
         // Runs SendFile for a user as the host does, answering its dialogs with the given lines; returns what it showed.
         public static string Run(MacroHost host, string answers, out MacroRunResult result)

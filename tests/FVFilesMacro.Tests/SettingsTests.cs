@@ -27,7 +27,7 @@ namespace FVFilesMacro.Tests
         [InlineData("ftphost=h\nftpprofile=p\ntargethost=other", "FTPHost other has not been defined")]
         public void BadSettingsAreLoggedAndStopTheReading(string settings, string message)
         {
-            string file = Path.GetTempFileName();
+            string shipped = Utilities.configFile, file = Path.GetTempFileName();
             File.WriteAllText(file, settings + "\nftpprofile=after");
             try
             {
@@ -38,7 +38,7 @@ namespace FVFilesMacro.Tests
             }
             finally
             {
-                Macro.ReadSettings(Macro.ShippedSettings);
+                Macro.ReadSettings(shipped);
                 File.Delete(file);
             }
         }
