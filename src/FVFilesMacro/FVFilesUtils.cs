@@ -9,8 +9,8 @@ using System.Threading;
 
 namespace FVMacros {
     public class SendFile : ServerMacro {
-    public static string IAMAttribute = default;
-    public static List<string> s_hostNames = default;
+    public static string IAMAttribute;
+    public static List<string> s_hostNames;
 
     static SendFile() {
         string configFile = Utilities.configFile; // DO NOT DELETE: This forces Utilities' static constructor to run first, so the config file is read before any of SendFile's static constructor code runs
@@ -52,7 +52,7 @@ namespace FVMacros {
                         options.Add(i.ToString(), "+" + item.profileTitle + "|" + item.profileDescription);
                         i++;
                     }
-                    parms = new MacroParms("FTP Upload Type", "Please Select the Upload you wish to Perform", new MacroParm[1] {
+                    parms = new MacroParms("FTP Upload Type", "Please Select the Upload you wish to Perform", new MacroParm[] {
                     new MacroParm("Upload", "opt", "0", "Select Upload", FVInpEnum.fvSingleList, options)
                 });
                     if (ClientParms(MacroButtons.mbOKCancel, MacroMessageType.mmQuestion, 300000, false) == MacroDialogRC.dcOK) {
